@@ -52,6 +52,7 @@ namespace FromImageToVideo {
 
     private void createVideo_Click(object sender, RoutedEventArgs e) {
 
+      path1 = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
       try {
         // Removes the output folder from an earlier run. Any failure, such as the folder not
         // existing, is ignored.
@@ -95,7 +96,6 @@ namespace FromImageToVideo {
         }
       }
 
-      path1 = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
       Directory.CreateDirectory(path1 + "\\FromImageToVideo_temp");
 
       // The sequence pattern img-%03d starts at 000, so this bundled frame from the program folder
