@@ -24,6 +24,8 @@ namespace FromImageToVideo {
 
     private void lbx1_Dropp(object sender, System.Windows.DragEventArgs e) {
       this.droppedFilenames = e.Data.GetData(System.Windows.Forms.DataFormats.FileDrop, true) as string[];
+      // Data that is not files, such as text, gives null and adds nothing.
+      if (this.droppedFilenames == null) return;
       foreach (string filepath in this.droppedFilenames) {
         this.listBox1.Items.Add(filepath);
       }
@@ -58,6 +60,13 @@ namespace FromImageToVideo {
         // existing, is ignored.
         DirectoryInfo deleteDI = new DirectoryInfo(path1 + "\\FromImageToVideo\\");
         deleteDI.Delete(true);
+      }
+      catch { }
+      try {
+        // Frames left by an earlier run that did not finish here would be kept in the video, and
+        // ffmpeg would wait in its hidden window to be allowed to overwrite them.
+        DirectoryInfo deleteTempDI = new DirectoryInfo(path1 + "\\FromImageToVideo_temp\\");
+        deleteTempDI.Delete(true);
       }
       catch { }
 
@@ -119,8 +128,8 @@ namespace FromImageToVideo {
           index++;
         }
         else if (index <= 9) {
-          // Counts 2 to 9 become img-002 to img-009. Together with the "0" prefix for 10 to 99,
-          // every name has three digits to match img-%03d.
+          // Counts 2 to 9 become img-002 to img-009. Together with the "0" prefix for 10 to 99 and
+          // none from 100 on, every name has three digits to match img-%03d.
           ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + path1 + "\"\\FromImageToVideo_temp\\img-00" + count + fileExt;
           count++;
           index++;
@@ -131,6 +140,7 @@ namespace FromImageToVideo {
           index++;
         }
         else {
+          ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + path1 + "\"\\FromImageToVideo_temp\\img-" + count + fileExt;
           count++;
           index++;
         }
@@ -203,6 +213,9 @@ namespace FromImageToVideo {
       timer.Stop();
       var s = "Congratulations!  your video file is on your desktop, inside the folder 'FromImageToVideo'";
       s += "\n\n  Notice: Please empty the folder 'FromImageToVideo' because this folder will be deleted the next time you use this application. ";
+      // cmd.exe returns the exit code of the step that stopped the && chain.
+      int exitCode = ((Process)sender).ExitCode;
+      if (exitCode != 0) s = "The video could not be created: ffmpeg stopped with exit code " + exitCode + ".";
       System.Windows.MessageBox.Show(s);
 
       try {
@@ -240,6 +253,8 @@ namespace FromImageToVideo {
       listBox2.Items.Clear();
 
       this.droppedFilenames = e.Data.GetData(System.Windows.Forms.DataFormats.FileDrop, true) as string[];
+      // Data that is not files leaves the cleared list, and so no soundtrack.
+      if (this.droppedFilenames == null) { audioPath = ""; return; }
       foreach (string filepath in this.droppedFilenames) {
         listBox2.Items.Add(filepath);
       }
