@@ -22,7 +22,7 @@ namespace FromImageToVideo {
       InitializeComponent();
     }
 
-    private void lbx1_Dropp(object sender, System.Windows.DragEventArgs e) {
+    private void listBox1_Drop(object sender, System.Windows.DragEventArgs e) {
       this.droppedFilenames = e.Data.GetData(System.Windows.Forms.DataFormats.FileDrop, true) as string[];
       // Data that is not files, such as text, gives null and adds nothing.
       if (this.droppedFilenames == null) return;
@@ -227,7 +227,7 @@ namespace FromImageToVideo {
       catch { }
     }
 
-    private void buttonAddSound_Click(object sender, RoutedEventArgs e) {
+    private void buttonRemoveSound_Click(object sender, RoutedEventArgs e) {
       listBox2.Items.Clear();
       audioPath = "";
     }
@@ -249,7 +249,7 @@ namespace FromImageToVideo {
     }
 
 
-    private void lbx1_Dropp2(object sender, System.Windows.DragEventArgs e) {
+    private void listBox2_Drop(object sender, System.Windows.DragEventArgs e) {
       listBox2.Items.Clear();
 
       this.droppedFilenames = e.Data.GetData(System.Windows.Forms.DataFormats.FileDrop, true) as string[];
