@@ -15,7 +15,7 @@ namespace FromImageToVideo {
     string[] droppedFilenames;
     Process process;
     System.Windows.Forms.Timer timer;
-    string path1, path2, ffmpegCommand;
+    string desktopPath, ffmpegCommand;
     string audioPath = "";
 
     public MainWindow() {
@@ -54,18 +54,18 @@ namespace FromImageToVideo {
 
     private void createVideo_Click(object sender, RoutedEventArgs e) {
 
-      path1 = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+      desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
       try {
         // Removes the output folder from an earlier run. Any failure, such as the folder not
         // existing, is ignored.
-        DirectoryInfo deleteDI = new DirectoryInfo(path1 + "\\FromImageToVideo\\");
+        DirectoryInfo deleteDI = new DirectoryInfo(desktopPath + "\\FromImageToVideo\\");
         deleteDI.Delete(true);
       }
       catch { }
       try {
         // Frames left by an earlier run that did not finish here would be kept in the video, and
         // ffmpeg would wait in its hidden window to be allowed to overwrite them.
-        DirectoryInfo deleteTempDI = new DirectoryInfo(path1 + "\\FromImageToVideo_temp\\");
+        DirectoryInfo deleteTempDI = new DirectoryInfo(desktopPath + "\\FromImageToVideo_temp\\");
         deleteTempDI.Delete(true);
       }
       catch { }
@@ -105,12 +105,12 @@ namespace FromImageToVideo {
         }
       }
 
-      Directory.CreateDirectory(path1 + "\\FromImageToVideo_temp");
+      Directory.CreateDirectory(desktopPath + "\\FromImageToVideo_temp");
 
       // The sequence pattern img-%03d starts at 000, so this bundled frame from the program folder
       // always becomes the first frame of the video, ahead of the user's images.
       string source = System.Windows.Forms.Application.StartupPath.ToString() + "\\img-000.jpg";
-      string destination = path1 + "\\FromImageToVideo_temp\\img-000.jpg";
+      string destination = desktopPath + "\\FromImageToVideo_temp\\img-000.jpg";
       System.IO.File.Copy(source, destination, true); // 3rd is 'overwrite'
 
 
@@ -123,24 +123,24 @@ namespace FromImageToVideo {
         if (index == 1) {
           // The first command opens with "/c" for cmd.exe. Every later command is joined with
           // "&&", so the chain stops at the first step that fails.
-          ffmpegCommand += "/c ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + path1 + "\"\\FromImageToVideo_temp\\img-001.jpg";
+          ffmpegCommand += "/c ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + desktopPath + "\"\\FromImageToVideo_temp\\img-001.jpg";
           count++;
           index++;
         }
         else if (index <= 9) {
           // Counts 2 to 9 become img-002 to img-009. Together with the "0" prefix for 10 to 99 and
           // none from 100 on, every name has three digits to match img-%03d.
-          ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + path1 + "\"\\FromImageToVideo_temp\\img-00" + count + fileExt;
+          ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + desktopPath + "\"\\FromImageToVideo_temp\\img-00" + count + fileExt;
           count++;
           index++;
         }
         else if (index <= 99) {
-          ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + path1 + "\"\\FromImageToVideo_temp\\img-0" + count + fileExt;
+          ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + desktopPath + "\"\\FromImageToVideo_temp\\img-0" + count + fileExt;
           count++;
           index++;
         }
         else {
-          ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + path1 + "\"\\FromImageToVideo_temp\\img-" + count + fileExt;
+          ffmpegCommand += "&& ffmpeg -i \"" + file + "\" -s 720x480 -sws_flags lanczos \"" + desktopPath + "\"\\FromImageToVideo_temp\\img-" + count + fileExt;
           count++;
           index++;
         }
@@ -148,8 +148,7 @@ namespace FromImageToVideo {
 
 
       // final go:
-      path2 = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-      Directory.CreateDirectory(path2 + "\\FromImageToVideo");
+      Directory.CreateDirectory(desktopPath + "\\FromImageToVideo");
 
 
 
@@ -168,7 +167,7 @@ namespace FromImageToVideo {
         // The input rate is frames per second, which is 1/numSec. For example, 5 seconds gives 0.2
         // fps and 4 seconds gives 0.25. InvariantCulture keeps the decimal point whatever the
         // locale. The output is resampled to 25 fps.
-        ffmpegCommand += "&& ffmpeg -f image2 -r " + (1 / numSec).ToString(System.Globalization.CultureInfo.InvariantCulture) + " -i \"" + path1 + "\"\\FromImageToVideo_temp\\img-%03d.jpg -y -r 25 \"" + path2 + "\"\\FromImageToVideo\\video.mpg";
+        ffmpegCommand += "&& ffmpeg -f image2 -r " + (1 / numSec).ToString(System.Globalization.CultureInfo.InvariantCulture) + " -i \"" + desktopPath + "\"\\FromImageToVideo_temp\\img-%03d.jpg -y -r 25 \"" + desktopPath + "\"\\FromImageToVideo\\video.mpg";
 
         process = new Process();
         var info = new ProcessStartInfo();
@@ -181,11 +180,11 @@ namespace FromImageToVideo {
         process.Start();
       }
       else {
-        ffmpegCommand += "&& ffmpeg -f image2 -r " + (1 / numSec).ToString(System.Globalization.CultureInfo.InvariantCulture) + " -i \"" + path1 + "\"\\FromImageToVideo_temp\\img-%03d.jpg -y -r 25 \"" + path2 + "\"\\FromImageToVideo\\video.mpg";
+        ffmpegCommand += "&& ffmpeg -f image2 -r " + (1 / numSec).ToString(System.Globalization.CultureInfo.InvariantCulture) + " -i \"" + desktopPath + "\"\\FromImageToVideo_temp\\img-%03d.jpg -y -r 25 \"" + desktopPath + "\"\\FromImageToVideo\\video.mpg";
         // The MPEG output is re-encoded to an AVI container so that the next step can mux the
         // soundtrack in with stream copy and no re-encoding.
-        ffmpegCommand += "&& ffmpeg -i \"" + path2 + "\"\\FromImageToVideo\\video.mpg -vcodec mpeg4 -acodec ac3 -ar 48000 -ab 192k \"" + path2 + "\"\\FromImageToVideo\\video_without_sound.avi ";
-        ffmpegCommand += "&&  ffmpeg  -i \"" + audioPath + "\" -i \"" + path2 + "\\FromImageToVideo\\video_without_sound.avi\" -acodec copy -vcodec copy \"" + path2 + "\\FromImageToVideo\\video_with_sound.avi\"";
+        ffmpegCommand += "&& ffmpeg -i \"" + desktopPath + "\"\\FromImageToVideo\\video.mpg -vcodec mpeg4 -acodec ac3 -ar 48000 -ab 192k \"" + desktopPath + "\"\\FromImageToVideo\\video_without_sound.avi ";
+        ffmpegCommand += "&&  ffmpeg  -i \"" + audioPath + "\" -i \"" + desktopPath + "\\FromImageToVideo\\video_without_sound.avi\" -acodec copy -vcodec copy \"" + desktopPath + "\\FromImageToVideo\\video_with_sound.avi\"";
 
         process = new Process();
         var info = new ProcessStartInfo();
@@ -219,10 +218,10 @@ namespace FromImageToVideo {
       System.Windows.MessageBox.Show(s);
 
       try {
-        DirectoryInfo deleteDI = new DirectoryInfo(path1 + "\\FromImageToVideo_temp\\");
+        DirectoryInfo deleteDI = new DirectoryInfo(desktopPath + "\\FromImageToVideo_temp\\");
         deleteDI.Delete(true);
         // With a soundtrack, only the AVI files are kept and the intermediate MPEG is removed.
-        if (audioPath != "") System.IO.File.Delete(path2 + "\\FromImageToVideo\\video.mpg");
+        if (audioPath != "") System.IO.File.Delete(desktopPath + "\\FromImageToVideo\\video.mpg");
       }
       catch { }
     }
