@@ -109,7 +109,7 @@ namespace FromImageToVideo {
 
       // The sequence pattern img-%03d starts at 000, so this bundled frame from the program folder
       // always becomes the first frame of the video, ahead of the user's images.
-      string source = System.Windows.Forms.Application.StartupPath.ToString() + "\\img-000.jpg";
+      string source = System.Windows.Forms.Application.StartupPath + "\\img-000.jpg";
       string destination = desktopPath + "\\FromImageToVideo_temp\\img-000.jpg";
       System.IO.File.Copy(source, destination, true); // 3rd is 'overwrite'
 
